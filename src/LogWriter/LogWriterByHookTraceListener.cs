@@ -1,0 +1,109 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+
+
+namespace Quarolia.LogWriter
+{
+	public class LogWriterByHookTraceListener : ILogWriter,IDisposable
+	{
+		
+		private string _LogFolderName;
+		private TextWriterTraceListener _DefalutListener;
+		private bool _Diposed;
+
+		public LogWriterByHookTraceListener(string filePath)
+			: this(filePath, "")
+		{
+		}
+		public LogWriterByHookTraceListener(string filePath,string logFolderName)
+		{
+			if ( string.IsNullOrEmpty(logFolderName) )
+			{
+				_LogFolderName = Environment.CurrentDirectory + "\\LOG";
+			}
+			else 
+			{
+			   _LogFolderName = logFolderName;
+
+			}
+			if ( !Directory.Exists(_LogFolderName)) {
+
+				Directory.CreateDirectory(_LogFolderName);
+			}
+			// A bare file name goes into the log folder; any path containing a backslash is used
+			// unchanged.
+			if (filePath.IndexOf("\\") < 0)
+			{
+				filePath = string.Format("{0}\\{1}", _LogFolderName, filePath);
+			}
+
+			// Removing DefaultTraceListener keeps Trace output out of the debugger output, so it
+			// goes to this file and any other listeners.
+			for (int i = 0; i < Trace.Listeners.Count; i++)
+			{
+				TraceListener item = Trace.Listeners[i];
+				if (item.GetType() == typeof(DefaultTraceListener))
+				{
+					Trace.Listeners.Remove(item);
+				}
+			}
+
+			// The listener is registered globally, so every Trace.WriteLine in the process,
+			// including the queue worker's errors, lands in this file.
+			_DefalutListener = new TextWriterTraceListener(filePath);    
+			_DefalutListener.IndentLevel = 1;
+			_DefalutListener.TraceOutputOptions	=	TraceOptions.DateTime | TraceOptions.Timestamp | TraceOptions.Callstack;
+			Trace.Listeners.Add(_DefalutListener);
+
+			// Serializes listener writes that go through Trace across threads; the methods below
+			// write straight to the listener.
+			Trace.UseGlobalLock = true;
+			_Diposed = false;
+		}
+		~LogWriterByHookTraceListener()
+		{
+			Dispose(false);
+		}
+
+		 
+		/// <summary>
+		/// Each entry is prefixed with DateTime.Now and a tab; TraceOutputOptions add nothing to
+		/// plain Write and WriteLine.
+		/// </summary>
+		public void Write(string format, params object[] args)
+		{
+			_DefalutListener.Write(string.Format("{0}\t{1}", DateTime.Now ,string.Format(format, args)));
+		}
+
+		public void WriteLine(string text)
+		{
+		   _DefalutListener.WriteLine(string.Format("{0}\t{1}", DateTime.Now, text));
+		}
+
+		public void WriteLine(string format, params object[] args)
+		{
+			_DefalutListener.WriteLine(string.Format("{0}\t{1}", DateTime.Now, string.Format(format, args)));
+		}
+
+		public void Flush()
+		{
+			_DefalutListener.Flush();
+		}
+
+		private void Dispose(bool disposing)
+		{
+			if (_Diposed) return;
+			
+			_DefalutListener.Dispose();
+			_DefalutListener = null;
+			_Diposed = true;
+		}
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}
