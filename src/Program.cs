@@ -27,6 +27,12 @@ namespace Quarolia
         [Conditional("DEBUG")] 
         public static void Main()
         {
+            Test001();
+            TestVikiPackage();
+            TestUdpSocket();
+            TestUdpSocketSync();
+            TestSingletonDemo();
+            TestVikiPackageArray();
         }
 
         [Conditional("DEBUG")]
@@ -66,6 +72,7 @@ namespace Quarolia
         static void TestUdpSocket()
         {
             var demo = new TestUdpSocket();
+            demo.Start();
 
             // One loop runs per key press. Q or X quits, C clears the counters, and S sends 1000
             // packets of 80 bytes.
@@ -137,6 +144,7 @@ namespace Quarolia
         static void TestUdpSocketSync()
         {
             var udp = new TestUdpSocketSync();
+            udp.Start();
 
             while (true)
             {

@@ -187,7 +187,7 @@ namespace Quarolia.Communication.Data
     /// 创建报文头
     /// </summary>
     [System.CLSCompliant(false)]
-    public static void MakeHeader(this VIKI_HEADER header, VikiMessageTypeConst msgType)
+    public static void MakeHeader(this ref VIKI_HEADER header, VikiMessageTypeConst msgType)
     {
       header.magic = VikiDefine.MagicValue;
       header.messageSize = 0;
@@ -205,7 +205,7 @@ namespace Quarolia.Communication.Data
     /// 设置自定义顺序号
     /// </summary>
     [System.CLSCompliant(false)]
-    public static void SetSequenceNo(this VIKI_HEADER header, ushort sequenceNo)
+    public static void SetSequenceNo(this ref VIKI_HEADER header, ushort sequenceNo)
     {
       header.sequenceNo = sequenceNo;
     }
@@ -214,7 +214,7 @@ namespace Quarolia.Communication.Data
     /// 设置自行编号的顺序号
     /// </summary>
     [System.CLSCompliant(false)]
-    public static void SetSequenceNo(this VIKI_HEADER header)
+    public static void SetSequenceNo(this ref VIKI_HEADER header)
     {
       // Takes the current value and then advances the counter, so the first number handed out is
       // 1.
@@ -226,7 +226,7 @@ namespace Quarolia.Communication.Data
     /// 设置自定义顺序号
     /// </summary>
     [System.CLSCompliant(false)]
-    public static void SetSequenceNo(this VIKI_HEADER_EX header, ushort sequenceNo)
+    public static void SetSequenceNo(this ref VIKI_HEADER_EX header, ushort sequenceNo)
     {
       header.Header.sequenceNo = sequenceNo;
     }
@@ -235,7 +235,7 @@ namespace Quarolia.Communication.Data
     /// 设置自行编号的顺序号
     /// </summary>
     [System.CLSCompliant(false)]
-    public static void SetSequenceNo(this VIKI_HEADER_EX header)
+    public static void SetSequenceNo(this ref VIKI_HEADER_EX header)
     {
       var no = VikiMaker._NextSequenceNo++;
       header.Header.sequenceNo = no;

@@ -227,7 +227,7 @@ namespace Quarolia.Communication.Net
         /// 构造一个以后创建的连接
         /// </summary>
         public SocketClient()
-            : this(null) { }
+            : this((IDataEvent<SocketClient>)null) { }
         public SocketClient(IDataEvent<SocketClient> onDataEventHandle)
             : this(onDataEventHandle, null) { }
         /// <summary>

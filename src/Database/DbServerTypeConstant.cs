@@ -1,0 +1,11 @@
+namespace Quarolia.Database
+{
+    public enum DbServerTypeConstant
+    {
+        dbtMsSqlServer,
+        dbtSybase,
+        dbtOracle,
+        dbtAccess,
+        dbtSqlLite,
+    }
+}
