@@ -76,7 +76,7 @@ namespace Quarolia.Tests
         public void SqlServerConnectionsOpenThroughTheStandIn()
         {
             int port = TcpTests.FreePort(IPAddress.Parse("127.0.0.2"));
-            string script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/mssql_standin.py");
+            string script = Path.Combine(Path.GetDirectoryName(typeof(DatabaseTests).Assembly.Location), "../../../../stubs/mssql_standin.py");
             using (var standIn = Process.Start(new ProcessStartInfo("python3", script + " 127.0.0.2 " + port) { UseShellExecute = false }))
             {
                 try
