@@ -11,5 +11,5 @@ test: $(STUB)
 	dotnet test tests/Quarolia.Tests.csproj
 
 run: $(STUB)
-	LD_PRELOAD= dotnet build src/Quarolia.csproj
+	dotnet build src/Quarolia.csproj
 	mono src/bin/Debug/net48/Quarolia.exe
