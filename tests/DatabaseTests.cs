@@ -43,6 +43,8 @@ namespace Quarolia.Tests
             Assert.Contains("Data Source=srv", msSql);
             Assert.Contains("Initial Catalog=db", msSql);
             Assert.Contains("UserID=usr", msSql);
+            Assert.DoesNotContain("Integrated Security", msSql);
+            Assert.Contains("Integrated Security=SSPI", new OleDbConnectionCreator(DbServerTypeConstant.dbtMsSqlServer, "srv", "db", "", "").CreateOledbConnectionString());
 
             string oracle = make(DbServerTypeConstant.dbtOracle);
             Assert.Contains("Provider=MSDAORA", oracle);
@@ -52,7 +54,10 @@ namespace Quarolia.Tests
             Assert.Contains("Provider=Microsoft.Jet.OLEDB.4.0", access);
             Assert.Contains("Data Source=db", access);
 
-            Assert.Equal("Driver={SYBASE SYSTEM 11};Srvr=db;Uid=usr;Pwd=pw", make(DbServerTypeConstant.dbtSybase));
+            Assert.Equal("Driver={SYBASE SYSTEM 11};Srvr=srv;Uid=usr;Pwd=pw", make(DbServerTypeConstant.dbtSybase));
+            Assert.Equal(oracle, new OleDbConnectionCreator("Oracle", "srv", "db", "usr", "pw").CreateOledbConnectionString());
+            Assert.Equal(access, new OleDbConnectionCreator("dbtAccess", "srv", "db", "usr", "pw").CreateOledbConnectionString());
+            Assert.Equal(msSql, new OleDbConnectionCreator("unknown", "srv", "db", "usr", "pw").CreateOledbConnectionString());
             Assert.Null(make(DbServerTypeConstant.dbtSqlLite));
             Assert.Equal(msSql, OleDbConnectionCreator.CreateOledbConnectionString(new DatabaseSettingBlock("srv", "db", "usr", "pw")));
         }
@@ -134,6 +139,29 @@ namespace Quarolia.Tests
                 Assert.Equal("quarolia", cmd.ExecuteScalar());
             }
             Assert.True(File.Exists(file));
+
+            string secret = Path.Combine(folder, "secret.db");
+            using (DbConnection conn = DbConnectionBuilder.CreateSQLite_DbConnection(secret, "key", true))
+            using (DbCommand cmd = conn.CreateCommand())
+            {
+                cmd.CommandText = "CREATE TABLE t (name TEXT)";
+                cmd.ExecuteNonQuery();
+            }
+            using (DbConnection conn = DbConnectionBuilder.CreateSQLite_DbConnection(secret, "key", false))
+            using (DbCommand cmd = conn.CreateCommand())
+            {
+                cmd.CommandText = "SELECT count(*) FROM sqlite_master";
+                Assert.Equal(1L, cmd.ExecuteScalar());
+            }
+            Assert.Throws<SQLiteException>(() =>
+            {
+                using (DbConnection conn = DbConnectionBuilder.CreateSQLite_DbConnection(secret))
+                using (DbCommand cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = "SELECT count(*) FROM sqlite_master";
+                    cmd.ExecuteScalar();
+                }
+            });
             Directory.Delete(folder, true);
         }
     }

@@ -25,6 +25,13 @@ namespace Quarolia.Tests
 
             string text = File.ReadAllText(Path.Combine(folder, "a.log"), Encoding.Unicode);
             Assert.Matches("^" + Stamp + "x1" + Stamp + "y\r?\n" + Stamp + "z2\r?\n$", text);
+
+            using (var unopened = new LogFileWriter("\\" + Guid.NewGuid().ToString("N") + "\\b.log", folder))
+            {
+                unopened.Write("x");
+                unopened.WriteLine("y");
+                unopened.WriteLine("z{0}", 2);
+            }
             Directory.Delete(folder, true);
         }
 

@@ -41,6 +41,14 @@ namespace Quarolia.Tests
             Assert.Equal(4, q.Dequeue().Data[0]);
             Assert.Null(q.Pick());
             Assert.Null(q.Dequeue());
+
+            var keeping = new DataBlockQueue<DataBlockQueueItem>(2, false);
+            for (byte i = 1; i <= 4; i++) keeping.Add(new DataBlockQueueItem(new[] { i }));
+            Assert.Equal(4, keeping.QueueLength);
+            Assert.Equal(1, keeping.Pick().Data[0]);
+
+            Assert.Equal(0, new DataBlockQueueItem(new byte[] { 1, 2 }, 0, null).Length);
+            Assert.Equal(new byte[] { 1 }, new DataBlockQueueItem(new byte[] { 1, 2 }, 1, null).Data);
         }
 
         [Fact]
@@ -65,6 +73,14 @@ namespace Quarolia.Tests
             q.Stop();
             Assert.All(items, item => Assert.Null(item.Data));
             Assert.False(worker.IsAlive);
+
+            q.Start();
+            q.Add(new DataBlockQueueItem(new byte[] { 4 }));
+            Assert.True(delivered.TryTake(out value, 5000));
+            Assert.Equal(4, value);
+            q.Stop();
+
+            new DataBlockQueueNotify<DataBlockQueueItem>().Stop();
         }
     }
 }

@@ -72,7 +72,7 @@ namespace Quarolia.Tests
             for (int i = 0; i < 50 && !connected; i++)
             {
                 sck.Create();
-                try { connected = sck.Connect("127.0.0.1", port); }
+                try { connected = sck.Connect("localhost", port); }
                 catch (SocketException) { Thread.Sleep(50); }
             }
             Assert.True(connected);
@@ -93,6 +93,73 @@ namespace Quarolia.Tests
             Assert.True(server.DisConnected.Wait(5000));
             daemon.Stop();
             Assert.Throws<SocketException>(() => new TcpClient().Connect(IPAddress.Loopback, port));
+        }
+
+        [Fact]
+        public void DaemonStartOnAPortInUseThrows()
+        {
+            var taken = new TcpListener(IPAddress.Loopback, 0);
+            taken.Start();
+            try
+            {
+                var daemon = new TcpDaemonBase(((IPEndPoint)taken.LocalEndpoint).Port, IPAddress.Loopback);
+                Assert.Throws<SocketException>(() => daemon.Start(System.TimeSpan.Zero));
+            }
+            finally
+            {
+                taken.Stop();
+            }
+        }
+
+        [Fact]
+        public void ClientReceivesAgainAfterThePeerDropsAndItReconnects()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var client = new Handler();
+            var sck = new SocketClient(client, client);
+            try
+            {
+                sck.Create();
+                Assert.True(sck.Connect("127.0.0.1", port));
+                listener.AcceptSocket().Close();
+                Assert.True(client.DisConnected.Wait(5000));
+
+                sck.Create();
+                Assert.True(sck.Connect("127.0.0.1", port));
+                using (var peer = listener.AcceptSocket())
+                {
+                    peer.Send(new byte[] { 9 });
+                    Assert.True(WaitFor(() => { lock (client.Received) return client.Received.Count == 1; }));
+                }
+            }
+            finally
+            {
+                sck.Close();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void ConnectAsynLeavesTheSocketBlockingForSendDirect()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var sck = new SocketClient();
+            sck.Create();
+            sck.ConnectAsyn("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            using (var peer = listener.AcceptSocket())
+            {
+                Assert.True(WaitFor(() => sck.ConnectionStatus == SocketClient.WorkingStatusConst.cs_Connected));
+                Assert.True(sck.sck.Blocking);
+                sck.SendDirect(new byte[] { 1, 2 }, 2);
+                peer.ReceiveTimeout = 5000;
+                Assert.Equal(2, peer.Receive(new byte[4]));
+                Assert.Equal(0, sck.TotalPacksInSending);
+            }
+            sck.Close();
+            listener.Stop();
         }
 
         [Fact]

@@ -1,3 +1,5 @@
+// The tests call the TestCodes wrappers as a build without DEBUG does.
+#undef DEBUG
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
@@ -20,7 +22,8 @@ namespace Quarolia.Tests
                 Data.Add(dataBuff.Take(dataSize).ToArray());
                 return dataSize;
             }
-            public int OnDataSended(EndPoint remoteHost, byte[] dataBuff, int dataSize) { return dataSize; }
+            public int Sended;
+            public int OnDataSended(EndPoint remoteHost, byte[] dataBuff, int dataSize) { Interlocked.Add(ref Sended, dataSize); return dataSize; }
         }
 
         static UdpSocket Open(Received handler)
@@ -38,7 +41,7 @@ namespace Quarolia.Tests
             Received onA = new Received(), onB = new Received();
             using (UdpSocket a = Open(onA), b = Open(onB))
             {
-                a.SendTo(new byte[] { 1, 2, 3 }, 3, b.LocalEndPoint);
+                a.SendTo(new byte[] { 1, 2, 3, 9 }, 3, b.LocalEndPoint);
                 byte[] got;
                 Assert.True(onB.Data.TryTake(out got, 5000));
                 Assert.Equal(new byte[] { 1, 2, 3 }, got);
@@ -47,6 +50,7 @@ namespace Quarolia.Tests
                 Assert.True(onA.Data.TryTake(out got, 5000));
                 Assert.Equal(new byte[] { 4, 5 }, got);
 
+                Assert.True(SpinWait.SpinUntil(() => a.TotalBytesBySend == 3 && onA.Sended == 3, 5000));
                 Assert.Equal(1, a.TotalPacksBySend);
                 Assert.Equal(1, a.TotalPacksRequestSend);
                 Assert.Equal(1, b.TotalPacksByRecv);
@@ -62,6 +66,29 @@ namespace Quarolia.Tests
             {
                 Assert.True(udp.CreateUdpSocket(new IPEndPoint(IPAddress.Any, 0)));
                 Assert.Contains("030201EF", File.ReadAllText("/proc/net/igmp"));
+                Assert.False(udp.JoinMemberShip(IPAddress.Loopback));
+            }
+        }
+
+        [Fact]
+        public void TestUdpSocketSendsToTheGivenEndPoint()
+        {
+            var demo = new TestUdpSocket();
+            demo.Start();
+            try
+            {
+                using (var client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                {
+                    client.Client.ReceiveTimeout = 5000;
+                    demo.Send(new byte[] { 5, 6 }, 2, client.Client.LocalEndPoint);
+                    var from = new IPEndPoint(IPAddress.Any, 0);
+                    Assert.Equal(new byte[] { 5, 6 }, client.Receive(ref from));
+                    Assert.Equal(7700, from.Port);
+                }
+            }
+            finally
+            {
+                demo.Stop();
             }
         }
 

@@ -90,6 +90,9 @@ namespace Quarolia.Database
 
             cnn = SQLiteFactory.Instance.CreateConnection();
             cnn.ConnectionString = "Data Source=" + sqliteFileName;
+            // A password opens, or on creation encrypts, the file with that key.
+            if (!string.IsNullOrEmpty(password))
+                cnn.ConnectionString = new SQLiteConnectionStringBuilder(cnn.ConnectionString) { Password = password }.ConnectionString;
             cnn.Open();
             return cnn;
         }

@@ -29,7 +29,11 @@ namespace Quarolia.Database
         }
         public OleDbConnectionCreator(string dbServerTypeString, string dbHost, string dbName, string dbUser, string dbPasswd)
         {
-            DbServerTypeConstant dserver = DbServerTypeConstant.dbtMsSqlServer;
+            // The type is named with or without its "dbt" prefix, e.g. "dbtOracle" or "Oracle"; any
+            // other string means SQL Server.
+            DbServerTypeConstant dserver;
+            if (!Enum.TryParse(dbServerTypeString, true, out dserver) && !Enum.TryParse("dbt" + dbServerTypeString, true, out dserver))
+                dserver = DbServerTypeConstant.dbtMsSqlServer;
 
             _dbSetting = new DatabaseSettingBlock(dserver, dbHost, dbName, dbUser, dbPasswd);
         }
@@ -84,7 +88,9 @@ namespace Quarolia.Database
             cb.Provider = "SQLOLEDB";
             cb.DataSource = (String.IsNullOrEmpty(_dbSetting.DbServer) ? "localhost" : _dbSetting.DbServer);
             cb.PersistSecurityInfo = false;
-            cb["Integrated Security"] = "SSPI";
+            // Windows authentication only when no SQL login is given.
+            if (String.IsNullOrEmpty(_dbSetting.DbUser))
+                cb["Integrated Security"] = "SSPI";
             cb["UserID"] = _dbSetting.DbUser;
             cb["PWD"] = _dbSetting.DbPass;
             cb["Initial Catalog"] = _dbSetting.DbName;
@@ -95,7 +101,7 @@ namespace Quarolia.Database
         private string CreateOledbConnectionStringForSybase()
         {
             string rtn = string.Format("Driver={{SYBASE SYSTEM 11}};Srvr={0};Uid={1};Pwd={2}",
-                                       _dbSetting.DbName,
+                                       _dbSetting.DbServer,
                                        _dbSetting.DbUser,
                                        _dbSetting.DbPass);
             return rtn;

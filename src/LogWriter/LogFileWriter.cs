@@ -60,6 +60,12 @@ namespace Quarolia.LogWriter
                 Directory.CreateDirectory(_LogFolderName);
             }
 
+            // The file written so far is closed before the new one takes its place.
+            if (_File != null)
+            {
+                _File.Close();
+            }
+
             try
             {
                 if (_AutoFlush)
@@ -75,7 +81,7 @@ namespace Quarolia.LogWriter
             catch (IOException ex)
             {
                 // Only IOException is caught. It is traced, and the constructor still returns with
-                // _File null.
+                // _File null, so later entries are dropped.
                 System.Diagnostics.Trace.WriteLine(string.Format("CreateNewLogFile( {0} )出错:\n {1}", filePath, ex.ToString()));
                 _File = null;
             }
@@ -95,6 +101,7 @@ namespace Quarolia.LogWriter
             // The lock keeps a prefix and its text together when several threads write at once.
             lock (_Locker)
             {
+                if (_File == null) return;
                 _File.Write("{0}.{1:000}\t", DateTime.Now.ToString(), DateTime.Now.Millisecond % 1000);
                 _File.Write(format, args);
 
@@ -111,6 +118,7 @@ namespace Quarolia.LogWriter
 
             lock (_Locker)
             {
+                if (_File == null) return;
                 _File.Write("{0}.{1:000}\t", DateTime.Now.ToString(), DateTime.Now.Millisecond % 1000);
                 _File.WriteLine(text);
 
@@ -125,6 +133,7 @@ namespace Quarolia.LogWriter
 
             lock (_Locker)
             {
+                if (_File == null) return;
                 _File.Write("{0}.{1:000}\t", DateTime.Now.ToString(), DateTime.Now.Millisecond % 1000);
                 _File.WriteLine(format, args);
 

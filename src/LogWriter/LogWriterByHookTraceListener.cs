@@ -57,9 +57,9 @@ namespace Quarolia.LogWriter
 			_DefalutListener.TraceOutputOptions	=	TraceOptions.DateTime | TraceOptions.Timestamp | TraceOptions.Callstack;
 			Trace.Listeners.Add(_DefalutListener);
 
-			// Serializes listener writes that go through Trace across threads; the methods below
-			// write straight to the listener.
-			Trace.UseGlobalLock = true;
+			// Without the global lock Trace locks each listener that is not thread safe, this one
+			// included, on the listener itself: the lock that the methods below take too.
+			Trace.UseGlobalLock = false;
 			_Diposed = false;
 		}
 		~LogWriterByHookTraceListener()
@@ -74,28 +74,29 @@ namespace Quarolia.LogWriter
 		/// </summary>
 		public void Write(string format, params object[] args)
 		{
-			_DefalutListener.Write(string.Format("{0}\t{1}", DateTime.Now ,string.Format(format, args)));
+			lock (_DefalutListener) _DefalutListener.Write(string.Format("{0}\t{1}", DateTime.Now ,string.Format(format, args)));
 		}
 
 		public void WriteLine(string text)
 		{
-		   _DefalutListener.WriteLine(string.Format("{0}\t{1}", DateTime.Now, text));
+		   lock (_DefalutListener) _DefalutListener.WriteLine(string.Format("{0}\t{1}", DateTime.Now, text));
 		}
 
 		public void WriteLine(string format, params object[] args)
 		{
-			_DefalutListener.WriteLine(string.Format("{0}\t{1}", DateTime.Now, string.Format(format, args)));
+			lock (_DefalutListener) _DefalutListener.WriteLine(string.Format("{0}\t{1}", DateTime.Now, string.Format(format, args)));
 		}
 
 		public void Flush()
 		{
-			_DefalutListener.Flush();
+			lock (_DefalutListener) _DefalutListener.Flush();
 		}
 
 		private void Dispose(bool disposing)
 		{
 			if (_Diposed) return;
 			
+			Trace.Listeners.Remove(_DefalutListener);
 			_DefalutListener.Dispose();
 			_DefalutListener = null;
 			_Diposed = true;

@@ -37,9 +37,8 @@ namespace Quarolia.TestCodes
 		
 
 		/// <summary>
-		/// Calls to Start are compiled out of non-DEBUG builds, and nothing else creates _udp.
+		/// Nothing else creates _udp.
 		/// </summary>
-		[Conditional("DEBUG")]
 		public void Start()
 		{
 			m_BindTarget = new IPEndPoint(IPAddress.Any, UDP_SERVER_PORT);
@@ -148,7 +147,7 @@ namespace Quarolia.TestCodes
 
 		public void Send(byte[] dataBuff, int dataSize, string clientIp)
 		{
-			_udp.SendTo(dataBuff, dataSize, this.m_DefaultTarget);
+			_udp.Send(dataBuff, dataSize, clientIp);
 		}
 
 		public void Send(byte[] dataBuff, int dataSize, EndPoint clientEP)

@@ -39,8 +39,7 @@ namespace Quarolia.TestCodes
 
         /// <summary>
         /// The socket is created only by Start, so until Start runs Udp is null and Stop,
-        /// ClearSubtotal, SendToSelf and the Send overloads throw. Start is conditional on DEBUG,
-        /// so its calls are removed from builds without that symbol.
+        /// ClearSubtotal, SendToSelf and the Send overloads throw.
         /// </summary>
         public TestUdpSocketSync()
         {
@@ -50,7 +49,6 @@ namespace Quarolia.TestCodes
         /// <summary>
         /// 启动 
         /// </summary>
-        [Conditional("DEBUG")]
         public void Start()
         {
             m_BindTarget = new IPEndPoint(IPAddress.Any, UDP_SERVER_PORT);
@@ -68,8 +66,8 @@ namespace Quarolia.TestCodes
                 _udp = null;
             }
 
-            // A SocketException here, such as the port already being in use, is swallowed, so
-            // Start returns without reporting it.
+            // A SocketException here, such as the port already being in use, lets the socket go and
+            // reaches the caller.
             try
             {
                 _udp = new UdpSocketSync();
@@ -89,7 +87,12 @@ namespace Quarolia.TestCodes
                 //开始工作
                 _udp.Start();
             }
-            catch (SocketException) {}
+            catch (SocketException)
+            {
+                _udp.Dispose();
+                _udp = null;
+                throw;
+            }
         }
 
         /// <summary>
@@ -151,7 +154,8 @@ namespace Quarolia.TestCodes
             public void Send(byte[] dataBuff, int dataSize, string clientIp)
             {
                 //短ip必须指定端口号
-                _udp.SendTo(dataBuff, dataSize, m_DefaultTarget); //根据m_DefaultTarget参数广播发送数据
+                string[] p = clientIp.Split(':');
+                _udp.SendTo(dataBuff, dataSize, new IPEndPoint(IPAddress.Parse(p[0]), int.Parse(p[1])));
             }
 
             public void Send(byte[] dataBuff, int dataSize, EndPoint clientEP)

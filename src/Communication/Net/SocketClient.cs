@@ -75,7 +75,7 @@ namespace Quarolia.Communication.Net
         private int m_SilentRemainMoment;
         /// <summary>
         /// Either 0 or 1, so that at most one BeginReceive is outstanding. It is cleared only by
-        /// ReceiveCallback just before reposting, or by AssginSocket.
+        /// ReceiveCallback just before reposting, or by Create and AssginSocket.
         /// </summary>
         private int m_PostReceivingCount;
         private bool m_Disposed;
@@ -372,6 +372,8 @@ namespace Quarolia.Communication.Net
             {
                 m_SilentRemainMoment = 0;
                 this.m_TotalPacksInSending = 0;
+                // The receive chain of a connection that dropped ended with the flag still set.
+                this.m_PostReceivingCount = 0;
             }
             Monitor.Exit(this);
         }
@@ -473,9 +475,9 @@ namespace Quarolia.Communication.Net
             {
                 m_ClientId = string.Format("{0}:{1}", hostName, port);
             }
-            // IPAddress.Parse accepts only a literal IP address; a host name throws
-            // FormatException.
-            EndPoint remoteHostAddr = new IPEndPoint(IPAddress.Parse(hostName), port);
+            // A host name is resolved to its first IPv4 address, as the socket is IPv4; a literal
+            // IP address resolves to itself.
+            EndPoint remoteHostAddr = new IPEndPoint(Array.Find(Dns.GetHostAddresses(hostName), a => a.AddressFamily == AddressFamily.InterNetwork), port);
             return Connect(remoteHostAddr);
         }
         /// <summary>
@@ -604,6 +606,8 @@ namespace Quarolia.Communication.Net
             try
             {
                 sck.EndConnect(ar);
+                // Back to blocking, as after Connect, so that SendDirect sends all its bytes.
+                sck.Blocking = true;
                 remoteCli.m_TotalPacksInSending = 0;
                 remoteCli.m_SilentRemainMoment = 0;
                 remoteCli.m_WorkingStatus = WorkingStatusConst.cs_Connected;
@@ -682,6 +686,7 @@ namespace Quarolia.Communication.Net
             }
             catch (Exception exc)
             {
+                se = SocketError.SocketError;
                 Trace.WriteLine(string.Format("PostReceive()出错,准备关闭Socket。{0}", exc.ToString()));
             }
             // Any error code other than Success returned by BeginReceive closes the socket and
@@ -716,6 +721,12 @@ namespace Quarolia.Communication.Net
                 // branch below closes the client.
                 Trace.WriteLine(string.Format(
                     "ReceiveCallback()运行时错误：SocketErrorCode={0},\r\n{1}", se, exc));
+            }
+            // A receive on a socket that has since been closed or replaced by Create must not
+            // touch the client's current connection.
+            if (remoteSocket != remoteClient.m_sck)
+            {
+                return;
             }
 
             if (se == SocketError.Success)
@@ -833,6 +844,7 @@ namespace Quarolia.Communication.Net
             }
             catch (ObjectDisposedException obe)
             {
+                Interlocked.Decrement(ref this.m_TotalPacksInSending);
                 // The reference is dropped without calling CloseSocket, so OnDisConnected is not
                 // raised and the status is left unchanged.
                 this.m_sck = null;
@@ -840,21 +852,25 @@ namespace Quarolia.Communication.Net
             }
             catch (SocketException se)
             {
+                Interlocked.Decrement(ref this.m_TotalPacksInSending);
                 CloseSocket();
                 Trace.WriteLine("SocketClient::Send()出错SocketException：" + se.ToString());
             }
             catch (NullReferenceException nu)
             {
+                Interlocked.Decrement(ref this.m_TotalPacksInSending);
                 CloseSocket();
                 Trace.WriteLine("SocketClient::Send()出错NullReferenceException：" + nu.ToString());
             }
             catch (ArgumentOutOfRangeException fe)
             {
+                Interlocked.Decrement(ref this.m_TotalPacksInSending);
                 CloseSocket();
                 Trace.WriteLine("SocketClient::Send()出错ArgumentOutOfRangeException：" + fe.ToString());
             }
             catch (Exception ex)
             {
+                Interlocked.Decrement(ref this.m_TotalPacksInSending);
                 CloseSocket();
                 Trace.WriteLine("SocketClient::Send()出错Exception：" + ex.ToString());
             }
@@ -889,7 +905,6 @@ namespace Quarolia.Communication.Net
                 this.m_sck.Send(data, dataSize, SocketFlags.None);
                 this.m_TotalBytesBySend += dataSize;
                 this.m_TotalPacksBySend += 1;
-                Interlocked.Decrement(ref this.m_TotalPacksInSending);
             }
             catch (ObjectDisposedException obe)
             {
@@ -908,6 +923,10 @@ namespace Quarolia.Communication.Net
             catch (ArgumentOutOfRangeException)
             {
                 CloseSocket();
+            }
+            finally
+            {
+                Interlocked.Decrement(ref this.m_TotalPacksInSending);
             }
         }
 
@@ -928,8 +947,8 @@ namespace Quarolia.Communication.Net
                 SocketError se;
                 int h = remoteSocket.EndSend(ar, out se);
 
-                remoteClient.TotalBytesBySend += h;
-                remoteClient.TotalPacksBySend += 1;
+                Interlocked.Add(ref remoteClient.m_TotalBytesBySend, h);
+                Interlocked.Increment(ref remoteClient.m_TotalPacksBySend);
                 Interlocked.Decrement(ref remoteClient.m_TotalPacksInSending);
 
                 remoteClient._TimeLastAction = System.DateTime.Now;

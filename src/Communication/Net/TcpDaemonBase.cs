@@ -87,14 +87,28 @@ namespace Quarolia.Communication.Net
     /// </summary>
     public virtual void Start(TimeSpan listenDelay)
     {
-      // A new timer is created on each Start. The first scan runs after SCAN_PERIOD.
+      // A new timer is created on each Start, in place of the last one. The first scan runs after
+      // SCAN_PERIOD.
+      if (m_RelcaimTimer != null)
+        m_RelcaimTimer.Dispose();
       m_RelcaimTimer =  new Timer(TimerCallback_ReclaimRoute);
       m_RelcaimTimer.Change(SCAN_PERIOD, SCAN_PERIOD);
 
       _ListenDelay = listenDelay;
+      _ListenError = null;
+      _ListenStarted.Reset();
       m_ListenThread = new Thread(TcpServerListenRoute);
       m_ListenThread.IsBackground = true;
       m_ListenThread.Start();
+
+      // Returns once the listener is bound, or throws when it cannot be, e.g. when the port is
+      // already in use.
+      _ListenStarted.WaitOne();
+      if (_ListenError != null)
+      {
+        m_RelcaimTimer.Dispose();
+        throw _ListenError;
+      }
     }
 
     /// <summary>
@@ -134,6 +148,11 @@ namespace Quarolia.Communication.Net
         {
             m_ListenThread = null;
         }
+
+        if (m_RelcaimTimer != null)
+        {
+            m_RelcaimTimer.Dispose();
+        }
     }
 
     private Timer m_RelcaimTimer = null;
@@ -150,8 +169,7 @@ namespace Quarolia.Communication.Net
         m_RelcaimTimer.Change(Timeout.Infinite, 0);
 
         // A snapshot array, so clients can connect or disconnect while the loop runs.
-        var ar = new SocketClient[m_Clients.Count];
-        m_Clients.Keys.CopyTo(ar,0);
+        var ar = m_Clients.Keys.ToArray();
         foreach (var client in ar)
         {
           if (client != null)
@@ -161,6 +179,8 @@ namespace Quarolia.Communication.Net
     }
 
     private TimeSpan _ListenDelay = TimeSpan.FromSeconds(0);
+    private ManualResetEvent _ListenStarted = new ManualResetEvent(false);
+    private SocketException _ListenError;
     /// <summary>
     /// 启动服务端的监听程序
     /// </summary>
@@ -175,15 +195,20 @@ namespace Quarolia.Communication.Net
       try
       {
         m_TcpListener = new TcpListener(m_BindIpAddress, m_ListenPort);
-        // No other socket can share the port. If Start fails, the thread ends silently and no
-        // client is ever accepted.
+        // No other socket can share the port. If Start fails, the thread ends and the daemon's
+        // Start throws the error.
         m_TcpListener.ExclusiveAddressUse = true;
         m_TcpListener.Start();
       }
-      catch (SocketException)
+      catch (SocketException ex)
       {
         //无法侦听客户端，一般意味着端口已被其它应用程序所占用
+        _ListenError = ex;
         return;
+      }
+      finally
+      {
+        _ListenStarted.Set();
       }
 
       m_clientListenKeepOn = true;
@@ -212,11 +237,12 @@ namespace Quarolia.Communication.Net
         //连接成功后
         if (clientSocket != null)
         {
+          SocketClient clientHost = null;
           try
           {
             // The daemon becomes the client's handler before any receive, so disconnects reach
             // OnDisConnected. A failure for one client does not stop accepting.
-            SocketClient clientHost = new SocketClient(clientSocket);
+            clientHost = new SocketClient(clientSocket);
             clientHost.OnConnectionEventHandle = this;
             OnConnected(clientHost, clientHost.RemoteEndPoint);
 
@@ -224,6 +250,11 @@ namespace Quarolia.Communication.Net
           }
           catch (Exception)
           {
+            // The failed client is neither kept nor tracked.
+            clientSocket.Close();
+            int n;
+            if (clientHost != null)
+              m_Clients.TryRemove(clientHost, out n);
           }
         }
       }
@@ -281,7 +312,13 @@ namespace Quarolia.Communication.Net
         Stop();
 
       if (m_Clients != null)
+      {
+        // Closing a client raises OnDisConnected, which removes it from the snapshot's source.
+        if (disposing)
+          foreach (var client in m_Clients.Keys.ToArray())
+            client.Close();
         m_Clients.Clear();
+      }
     }
 
     public void Dispose()

@@ -69,7 +69,7 @@ namespace Quarolia.Communication.Net
     /// </summary>
     public IDataEvent<UdpSocket> OnDataEventHandle;
 
-    [DllImport("Ws2_32.dll", EntryPoint = "WSAJoinLeaf")]
+    [DllImport("Ws2_32.dll", EntryPoint = "WSAJoinLeaf", SetLastError = true)]
     private static extern IntPtr WSAJoinLeaf(IntPtr sck, IntPtr name, int nameLen, IntPtr lpCallerData, IntPtr lpCalleeData, IntPtr lpSQOS, IntPtr lpGQOS, Int32 dwFlags);
 
     #endregion
@@ -256,9 +256,10 @@ namespace Quarolia.Communication.Net
         // Binding must come before joining the group, which uses the socket handle.
         m_sck.Bind(bindAddr);
 
-        if (m_DefaultMultcastGroup != null)
+        // A group that cannot be joined fails the creation.
+        if (m_DefaultMultcastGroup != null && !JoinMemberShip(m_DefaultMultcastGroup))
         {
-          JoinMemberShip(m_DefaultMultcastGroup);
+          throw new SocketException((int)SocketError.AddressNotAvailable);
         }
 
         //开始服务端侦听
@@ -273,7 +274,12 @@ namespace Quarolia.Communication.Net
       catch (SocketException ex)
       {
         // m_sckStatus stays unchanged when creation fails, so it only becomes vssWorking on
-        // success.
+        // success. The half-made socket is closed.
+        if (m_sck != null)
+        {
+          m_sck.Close();
+          m_sck = null;
+        }
         throw new Exception(string.Format("CreateUdpSocket()运行时异常:DefaultBind={0},DefaultMultcastGroup={1}",
           m_DefaultBind,
           m_DefaultMultcastGroup), ex);
@@ -352,13 +358,14 @@ namespace Quarolia.Communication.Net
     /// <returns></returns>
     public bool JoinMemberShip(IPAddress groupAddress)
     {
-      // Returns false only when no socket exists yet. Otherwise it always returns true.
+      // Returns false when no socket exists yet or the group cannot be joined.
       if (m_sck == null)
         return false;
       try
       {
         WinsockSockAddr tmpEP = new WinsockSockAddr(groupAddress);
-        WSAJoinLeaf(
+        // WSAJoinLeaf returns INVALID_SOCKET (-1) when it fails.
+        if (WSAJoinLeaf(
           m_sck.Handle,
           tmpEP.PinnedSockAddr,
           Marshal.SizeOf(typeof(WinsockSockAddr.SOCKADDR_IN)),
@@ -366,11 +373,15 @@ namespace Quarolia.Communication.Net
           IntPtr.Zero,//lpCalleeData
           IntPtr.Zero,//lpSQOS
           IntPtr.Zero,//lpGQOS
-          4);//JL_BOTH
+          4) == new IntPtr(-1))//JL_BOTH
+        {
+          throw new SocketException(Marshal.GetLastWin32Error());
+        }
       }
       catch (SocketException)
       {
         //无法绑定到多播地址会引发异常：WSAEADDRNOTAVAIL
+        return false;
       }
       return true;
     }
@@ -405,8 +416,7 @@ namespace Quarolia.Communication.Net
     {
       // Sends on the calling thread and skips the send queue. A remoteEP that is not an IPEndPoint
       // is passed on as null.
-      m_sck.SendTo(data, dataSize, SocketFlags.None, remoteEP as IPEndPoint);
-      m_TotalBytesBySend++;
+      Interlocked.Add(ref m_TotalBytesBySend, m_sck.SendTo(data, dataSize, SocketFlags.None, remoteEP as IPEndPoint));
     }
 
     /// <summary>
@@ -563,31 +573,12 @@ namespace Quarolia.Communication.Net
         var ae = m_SendQueue.Dequeue();
         if (ae != null)
         {
-          try
-          {
-            // Sent synchronously, so Completed is not raised for queued packets.
-            m_sck.SendTo(ae.Buffer, ae.RemoteEndPoint);
-          }
-          catch (SocketException ex)
-          {
-            var errorCode = ex.SocketErrorCode;
-            if (errorCode == SocketError.ConnectionReset || errorCode == SocketError.ConnectionRefused)
-            {
-              Trace.WriteLine(string.Format("UdpSocket::SendThreadRoute 发送UDP报文时出现错误({0})", ex));
-            }
-            else
-            {
-              Trace.WriteLine(string.Format("UdpSocket::SendThreadRoute 发送UDP报文时出现错误({0})", ex));
-            }
-          }
+          // InvokeSend sends the given size only, and traces any error, including a socket that
+          // Stop has just closed. Udp_OnSendCompleted then counts the bytes, tells the handler,
+          // clears the buffer so the pool holds no caller array, and returns the args to the pool.
+          InvokeSend(ae);
 
-          //free the packages to pool
-          ae.SetBuffer(null, 0, 0);
-          // The buffer is cleared before the args goes back to the pool so the pool holds no
-          // caller array.
-          m_FreeQueue.Enqueue(ae);
-
-          // Counted even when SendTo threw.
+          // Counted even when the send failed.
           m_TotalPacksBySend++;
         }
       }
@@ -633,12 +624,12 @@ namespace Quarolia.Communication.Net
     {
       if (e.Buffer != null)
       {
-        this.m_TotalBytesBySend += e.BytesTransferred;
+        Interlocked.Add(ref this.m_TotalBytesBySend, e.BytesTransferred);
         if (m_sckStatus == QuaroliaSocketStatus.vssWorking && OnDataEventHandle != null)
         {
           try
           {
-            OnDataEventHandle.OnDataSended(e.RemoteEndPoint, e.Buffer, e.Buffer.Length);
+            OnDataEventHandle.OnDataSended(e.RemoteEndPoint, e.Buffer, e.BytesTransferred);
           }
           catch (SocketException ex)
           {

@@ -34,8 +34,8 @@ namespace Quarolia.Threading.Queue
 
         public virtual void Add(T item) {
             // Trims one item per call, and only once the count exceeds the capacity, so the queue
-            // can reach MaxCapacity + 1 items.
-            if (_Q.Count > _MaxCapacity)
+            // can reach MaxCapacity + 1 items. Without AutoDiscardOlderData nothing is trimmed.
+            if (_AutoDiscardOlderData && _Q.Count > _MaxCapacity)
             {
                 Dequeue();
             }

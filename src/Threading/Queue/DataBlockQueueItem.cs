@@ -49,8 +49,8 @@ namespace Quarolia.Threading.Queue
 
         /// <summary>
         /// If dataSize equals data.Length, the caller's array is kept as is, so later changes by
-        /// the caller show through. Otherwise the first dataSize bytes are copied. A dataSize of 0
-        /// with non-empty data throws on _data[0].
+        /// the caller show through. Otherwise the first dataSize bytes are copied; a dataSize of 0
+        /// gives an empty block.
         /// </summary>
         public unsafe DataBlockQueueItem(Byte[] data, int dataSize, EndPoint ep)
         {
@@ -61,9 +61,12 @@ namespace Quarolia.Threading.Queue
             else
             {
                 _data = new Byte[dataSize];
-                fixed (byte* b = &_data[0])
+                if (dataSize > 0)
                 {
-                    Marshal.Copy(data, 0, (IntPtr)b, dataSize);
+                    fixed (byte* b = &_data[0])
+                    {
+                        Marshal.Copy(data, 0, (IntPtr)b, dataSize);
+                    }
                 }
             }
             _ep = ep;

@@ -56,6 +56,13 @@ namespace Quarolia.Threading.Queue
 
         public void Start()
         {
+            // A Stop before this one closed the handles; the new worker gets new ones.
+            if (_WaitHandles == null)
+            {
+                _WaitEvent = new AutoResetEvent(false);
+                _StopListenHandle = new ManualResetEvent(false);
+                _WaitHandles = new WaitHandle[] { _StopListenHandle, _WaitEvent };
+            }
             _Disposed = false;
             _Thread = new System.Threading.Thread(NotifyThreadRouting);
             _Thread.IsBackground = true;
@@ -85,17 +92,22 @@ namespace Quarolia.Threading.Queue
             // A thread's Name can be set only once; each Start creates a new thread, so this runs
             // once per thread.
             _Thread.Name = string.Format("DataBlockQueueNotify2Thread({0})", System.Threading.Thread.CurrentThread.ManagedThreadId);
+            // The worker keeps its own handles: one that outlives Stop's wait must not find them
+            // gone.
+            var stopListenHandle = _StopListenHandle;
+            var waitHandles = _WaitHandles;
 
-            while (!_StopListenHandle.WaitOne(0))
+            while (!stopListenHandle.WaitOne(0))
             {
                 try
                 {
                     // The 30 ms timeout makes the worker poll the queue even when no Add signalled
                     // it.
-                    int index = WaitHandle.WaitAny(_WaitHandles, TimeSpan.FromMilliseconds(30));
+                    int index = WaitHandle.WaitAny(waitHandles, TimeSpan.FromMilliseconds(30));
                     // Delivers at most two items per wake, on the worker thread, not the thread
                     // that called Add.
-                    for (int i = 0; i < Math.Min(2, this.QueueLength); ++i)
+                    // Items wait in the queue while nobody handles the event.
+                    for (int i = 0; i < Math.Min(2, this.QueueLength) && OnDataBlockAppended != null; ++i)
                     {
                         T dataBlock = base.Dequeue();
                         OnDataBlockAppended(this, dataBlock);
@@ -123,13 +135,14 @@ namespace Quarolia.Threading.Queue
             if (disposing)
             {
                 _StopListenHandle.Set();
-                // Waits up to 1500 ms for the worker; the handles are closed afterwards even if it
-                // is still running.
-                _Thread.Join(1500);
+                // Waits up to 1500 ms for the worker, if one was started. The handles are closed
+                // only once it has ended; one still in a slow handler ends with its own when that
+                // returns, and leaves them to their finalizers.
+                bool ended = _Thread == null || _Thread.Join(1500);
                 _Thread = null;
-                _WaitEvent.Close();
+                if (ended) _WaitEvent.Close();
                 _WaitEvent = null;
-                _StopListenHandle.Close();
+                if (ended) _StopListenHandle.Close();
                 _StopListenHandle = null;
                 _WaitHandles = null;
                 _HostExecutionContext = null;
