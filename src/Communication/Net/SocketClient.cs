@@ -689,8 +689,8 @@ namespace Quarolia.Communication.Net
                 se = SocketError.SocketError;
                 Trace.WriteLine(string.Format("PostReceive()出错,准备关闭Socket。{0}", exc.ToString()));
             }
-            // Any error code other than Success returned by BeginReceive closes the socket and
-            // raises OnDisConnected.
+            // Any error code other than Success returned by BeginReceive, or an exception it throws,
+            // closes the socket and raises OnDisConnected.
             if (se == SocketError.Success)
             {
                 return;
@@ -836,7 +836,7 @@ namespace Quarolia.Communication.Net
 
             try
             {
-                // Matched by the decrement in SendCallback.
+                // Matched by the decrement in SendCallback, or in the catch below when BeginSend throws.
                 Interlocked.Increment(ref this.m_TotalPacksInSending);
 
                 this.m_sck.BeginSend(state.buffer, 0, dataSize, SocketFlags.None, new AsyncCallback(SendCallback), state);
