@@ -27,7 +27,7 @@ namespace Quarolia
         [Conditional("DEBUG")] 
         public static void Main()
         {
-            Test001();
+            TestConvertExtensions();
             TestVikiPackage();
             TestUdpSocket();
             TestUdpSocketSync();
@@ -36,7 +36,7 @@ namespace Quarolia
         }
 
         [Conditional("DEBUG")]
-        static void Test001() 
+        static void TestConvertExtensions() 
         {
             var hex = "11";
 
