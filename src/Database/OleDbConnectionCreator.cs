@@ -66,8 +66,7 @@ namespace Quarolia.Database
 
         public static string CreateOledbConnectionString(DatabaseSettingBlock dbSetting)
         {
-            OleDbConnectionCreator occreator = new OleDbConnectionCreator(dbSetting);
-            return occreator.CreateOledbConnectionString();
+            return new OleDbConnectionCreator(dbSetting).CreateOledbConnectionString();
         }
 
         private string CreateOledbConnectionStringForAccess()
@@ -100,11 +99,10 @@ namespace Quarolia.Database
         }
         private string CreateOledbConnectionStringForSybase()
         {
-            string rtn = string.Format("Driver={{SYBASE SYSTEM 11}};Srvr={0};Uid={1};Pwd={2}",
-                                       _dbSetting.DbServer,
-                                       _dbSetting.DbUser,
-                                       _dbSetting.DbPass);
-            return rtn;
+            return string.Format("Driver={{SYBASE SYSTEM 11}};Srvr={0};Uid={1};Pwd={2}",
+                                 _dbSetting.DbServer,
+                                 _dbSetting.DbUser,
+                                 _dbSetting.DbPass);
         }
         private string CreateOledbConnectionStringForOracle()
         {

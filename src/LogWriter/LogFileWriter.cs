@@ -21,18 +21,14 @@ namespace Quarolia.LogWriter
 
         public LogFileWriter(string filePath, string logFolderName)
         {
-            string realLogFolder;
-
             if (string.IsNullOrEmpty(logFolderName))
             {
-                realLogFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
+                _LogFolderName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
             }
             else
             {
-                realLogFolder = logFolderName;
+                _LogFolderName = logFolderName;
             }
-
-            _LogFolderName = realLogFolder;
 
             _AutoFlush = true;
             // This must come after _LogFolderName and _AutoFlush are set, because CreateNewLogFile

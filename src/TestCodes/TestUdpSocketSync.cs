@@ -186,8 +186,7 @@ namespace Quarolia.TestCodes
                         byte[] ipBytes = ip.GetAddressBytes();
                         if (ipBytes[0] == 192 && ipBytes[1] == 168 && ipBytes[2] == 0)
                         {
-                            IPEndPoint ipep = new IPEndPoint(ip, port);
-                            return ipep;
+                            return new IPEndPoint(ip, port);
                         }
                     }
                 }
@@ -203,8 +202,7 @@ namespace Quarolia.TestCodes
                         {
                             ipBytes[3] = 255;
                             defaultTarget = new IPEndPoint(System.BitConverter.ToUInt32(ipBytes, 0), port);
-                            IPEndPoint ipep = new IPEndPoint(ip, port);
-                            return ipep;
+                            return new IPEndPoint(ip, port);
                         }
                     }
                 }

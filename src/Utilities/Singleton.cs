@@ -29,8 +29,7 @@ namespace Quarolia.Utilities
 					{
 						if (null == _Instance)
 						{
-							T _T = new T();
-							_Instance = _T;
+							_Instance = new T();
 						}
 					}
 				}

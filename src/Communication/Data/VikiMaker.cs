@@ -218,8 +218,7 @@ namespace Quarolia.Communication.Data
     {
       // Takes the current value and then advances the counter, so the first number handed out is
       // 1.
-      var no = VikiMaker._NextSequenceNo++;
-      header.sequenceNo = no;
+      header.sequenceNo = VikiMaker._NextSequenceNo++;
     }
 
     /// <summary>
@@ -237,8 +236,7 @@ namespace Quarolia.Communication.Data
     [System.CLSCompliant(false)]
     public static void SetSequenceNo(this ref VIKI_HEADER_EX header)
     {
-      var no = VikiMaker._NextSequenceNo++;
-      header.Header.sequenceNo = no;
+      header.Header.sequenceNo = VikiMaker._NextSequenceNo++;
     }
 
     #endregion

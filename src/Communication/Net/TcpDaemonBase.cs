@@ -169,8 +169,7 @@ namespace Quarolia.Communication.Net
         m_RelcaimTimer.Change(Timeout.Infinite, 0);
 
         // A snapshot array, so clients can connect or disconnect while the loop runs.
-        var ar = m_Clients.Keys.ToArray();
-        foreach (var client in ar)
+        foreach (var client in m_Clients.Keys.ToArray())
         {
           if (client != null)
               client.Send(null, 0);
