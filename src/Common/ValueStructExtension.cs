@@ -21,7 +21,7 @@ namespace Quarolia.Common
             }
             else if (value.GetType() == typeof(Single))
             {
-                obj.SetValue((Double)(Single)value);
+                obj.SetValue((Single)value);
             }
             else if (value.GetType() == typeof(Boolean))
             {
@@ -29,7 +29,7 @@ namespace Quarolia.Common
             }
             else if (value.GetType() == typeof(Byte))
             {
-                obj.SetValue((Int32)(Byte)value);
+                obj.SetValue((Byte)value);
             }
             else if (value.GetType() == typeof(System.DateTime))
             {

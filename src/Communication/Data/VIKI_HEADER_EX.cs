@@ -21,12 +21,12 @@ namespace Quarolia.Communication.Data
         /// With no app id given, 68 is used.
         /// </summary>
         public VIKI_HEADER_EX(VikiMessageTypeConst msgType)
-            : this(msgType, (byte)68, 0)
+            : this(msgType, 68, 0)
         {
         }
 
         public VIKI_HEADER_EX(VikiMessageTypeConst msgType, byte appCmd)
-            :this(msgType, (byte)68, appCmd)
+            :this(msgType, 68, appCmd)
         {
         }
 

@@ -515,7 +515,7 @@ namespace Quarolia.Communication.Net
                     this.m_RemoteEndPoint = this.m_sck.RemoteEndPoint;
                     if (this.OnConnectionEventHandle != null)
                     {
-                        this.OnConnectionEventHandle.OnConnected(this, (System.Net.IPEndPoint)this.m_sck.RemoteEndPoint);
+                        this.OnConnectionEventHandle.OnConnected(this, this.m_sck.RemoteEndPoint);
                     }
                     this.PostReceive();
                 }
