@@ -10,7 +10,7 @@ namespace Quarolia.LogWriter
 	{
 		
 		private string _LogFolderName;
-		private TextWriterTraceListener _DefalutListener;
+		private TextWriterTraceListener _FileListener;
 		private bool _Diposed;
 
 		public LogWriterByHookTraceListener(string filePath)
@@ -52,10 +52,10 @@ namespace Quarolia.LogWriter
 
 			// The listener is registered globally, so every Trace.WriteLine in the process,
 			// including the queue worker's errors, lands in this file.
-			_DefalutListener = new TextWriterTraceListener(filePath);    
-			_DefalutListener.IndentLevel = 1;
-			_DefalutListener.TraceOutputOptions	=	TraceOptions.DateTime | TraceOptions.Timestamp | TraceOptions.Callstack;
-			Trace.Listeners.Add(_DefalutListener);
+			_FileListener = new TextWriterTraceListener(filePath);    
+			_FileListener.IndentLevel = 1;
+			_FileListener.TraceOutputOptions	=	TraceOptions.DateTime | TraceOptions.Timestamp | TraceOptions.Callstack;
+			Trace.Listeners.Add(_FileListener);
 
 			// Without the global lock Trace locks each listener that is not thread safe, this one
 			// included, on the listener itself: the lock that the methods below take too.
@@ -74,31 +74,31 @@ namespace Quarolia.LogWriter
 		/// </summary>
 		public void Write(string format, params object[] args)
 		{
-			lock (_DefalutListener) _DefalutListener.Write(string.Format("{0}\t{1}", DateTime.Now ,string.Format(format, args)));
+			lock (_FileListener) _FileListener.Write(string.Format("{0}\t{1}", DateTime.Now ,string.Format(format, args)));
 		}
 
 		public void WriteLine(string text)
 		{
-		   lock (_DefalutListener) _DefalutListener.WriteLine(string.Format("{0}\t{1}", DateTime.Now, text));
+		   lock (_FileListener) _FileListener.WriteLine(string.Format("{0}\t{1}", DateTime.Now, text));
 		}
 
 		public void WriteLine(string format, params object[] args)
 		{
-			lock (_DefalutListener) _DefalutListener.WriteLine(string.Format("{0}\t{1}", DateTime.Now, string.Format(format, args)));
+			lock (_FileListener) _FileListener.WriteLine(string.Format("{0}\t{1}", DateTime.Now, string.Format(format, args)));
 		}
 
 		public void Flush()
 		{
-			lock (_DefalutListener) _DefalutListener.Flush();
+			lock (_FileListener) _FileListener.Flush();
 		}
 
 		private void Dispose(bool disposing)
 		{
 			if (_Diposed) return;
 			
-			Trace.Listeners.Remove(_DefalutListener);
-			_DefalutListener.Dispose();
-			_DefalutListener = null;
+			Trace.Listeners.Remove(_FileListener);
+			_FileListener.Dispose();
+			_FileListener = null;
 			_Diposed = true;
 		}
 		public void Dispose()
