@@ -40,15 +40,15 @@ namespace Quarolia
         {
             var hex = "11";
 
-            var b1 = hex.ToByteFromHexString();
+            var byteValue = hex.ToByteFromHexString();
 
-            var b2 = hex.ToShortFromHexString();
+            var shortValue = hex.ToShortFromHexString();
 
-            var b3 = hex.ToIntFromHexString();
+            var intValue = hex.ToIntFromHexString();
 
             object dbv = "111.1";
 
-            var query1 = dbv.ToDbDouble();
+            var dbDouble = dbv.ToDbDouble();
         }
 
         [Conditional("DEBUG")] 
@@ -178,7 +178,7 @@ TotalPacksByRecv = {0:#,###},	 TotalBytesBySend={1:#,###}", udp.Udp.TotalPacksBy
         [Conditional("DEBUG")]
         static void TestSingletonDemo()
         {
-            var x = Singleton<TestSingleton>.Instance;
+            var instance = Singleton<TestSingleton>.Instance;
             var test = new TestSingleton();
         }
         
@@ -217,12 +217,12 @@ TotalPacksByRecv = {0:#,###},	 TotalBytesBySend={1:#,###}", udp.Udp.TotalPacksBy
             }
 
             objHeader = new VIKI_HEADER_EX();
-            var cmdBuff1 = new byte[10];
+            var messageBuff = new byte[10];
             CodeTimer.Time("序列化", 500000, delegate
             {
-                // cmdBuff1 is replaced on every iteration, and only the result of the last run is
+                // messageBuff is replaced on every iteration, and only the result of the last run is
                 // kept.
-                cmdBuff1 = VikiMaker.Make<VikiBuffer>(VikiMessageTypeConst.CodeSet_ControlMessage, VikiAppTypeConst.zendetoMessageGenerator, (byte)VikiMessageCommandCodeConst.SymbolOFF, buffArray);
+                messageBuff = VikiMaker.Make<VikiBuffer>(VikiMessageTypeConst.CodeSet_ControlMessage, VikiAppTypeConst.zendetoMessageGenerator, (byte)VikiMessageCommandCodeConst.SymbolOFF, buffArray);
             });
 
             
@@ -235,17 +235,17 @@ TotalPacksByRecv = {0:#,###},	 TotalBytesBySend={1:#,###}", udp.Udp.TotalPacksBy
 
             // The serialized bytes are overwritten with 0, 1, 2, …, so the parse timing runs on
             // that pattern.
-            for (int i = 0; i < cmdBuff1.Length; i++)
+            for (int i = 0; i < messageBuff.Length; i++)
             {
-                cmdBuff1[i] = (byte)i;
+                messageBuff[i] = (byte)i;
             }
 
             CodeTimer.Time("反序列化", 500000, delegate
             {
                 // A new list is made on every iteration so that parsed entries do not pile up
                 // across the 500000 runs.
-                List<VikiBuffer> buffArray1 = new List<VikiBuffer>();
-                VikiParser.Parse<VikiBuffer>(ref objHeader, ref buffArray1, cmdBuff1, 0, cmdBuff1.Length);
+                List<VikiBuffer> parsedArray = new List<VikiBuffer>();
+                VikiParser.Parse<VikiBuffer>(ref objHeader, ref parsedArray, messageBuff, 0, messageBuff.Length);
             });
 
             Console.WriteLine("Press any to EXIT...");

@@ -58,24 +58,24 @@ namespace Quarolia.ConfigManager
             {
                 // The cache key joins section and key with a colon. For example, section "Db" and
                 // key "Name" give "Db:Name".
-                string key1 = section + ":" + key;
+                string cacheKey = section + ":" + key;
 
                 //1) 如果已经加载过了，请直接返回 
-                if (_AppSetting.ContainsKey(key1)) { return _AppSetting[key1]; }
+                if (_AppSetting.ContainsKey(cacheKey)) { return _AppSetting[cacheKey]; }
 
                 //2) 如果没有简加载过，请直接加载
                 string value = _AppSettingReader.ReadOneString(section, key, "");
                 // The value is cached even when the reader returns the default "". Later reads of
                 // this key never reach the reader again, until Dispose clears the cache.
-                _AppSetting.Add(key1, value);
+                _AppSetting.Add(cacheKey, value);
                 return value;
             }
 
             private void SetAppSettingValue(string section, string key, string value)
             {
-                string key1 = section + ":" + key;
-                if (_AppSetting.ContainsKey(key1)) { _AppSetting[key1] = value; }
-                else { _AppSetting.Add(key1, value); }
+                string cacheKey = section + ":" + key;
+                if (_AppSetting.ContainsKey(cacheKey)) { _AppSetting[cacheKey] = value; }
+                else { _AppSetting.Add(cacheKey, value); }
                 // The cache is updated before the write-through, so if WriteOneString throws, the
                 // cache already holds the new value.
                 _AppSettingReader.WriteOneString(section, key, value);

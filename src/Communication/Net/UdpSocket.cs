@@ -363,11 +363,11 @@ namespace Quarolia.Communication.Net
         return false;
       try
       {
-        WinsockSockAddr tmpEP = new WinsockSockAddr(groupAddress);
+        WinsockSockAddr groupSockAddr = new WinsockSockAddr(groupAddress);
         // WSAJoinLeaf returns INVALID_SOCKET (-1) when it fails.
         if (WSAJoinLeaf(
           m_sck.Handle,
-          tmpEP.PinnedSockAddr,
+          groupSockAddr.PinnedSockAddr,
           Marshal.SizeOf(typeof(WinsockSockAddr.SOCKADDR_IN)),
           IntPtr.Zero,//lpCallerData
           IntPtr.Zero,//lpCalleeData
